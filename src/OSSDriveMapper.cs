@@ -100,7 +100,7 @@ namespace OSSDisk
                         ossFileSystem.GetObject(ossObject, fullPath);
                         // Recorded after the download finishes, so a file written later than this
                         // time is counted as changed.
-                        fileCacheTimes[fullPath] = DateTime.Now;
+                        fileCacheTimes[Path.GetFullPath(fullPath)] = DateTime.Now;
                         Logger.Info($"Downloaded object {ossObject} to {fullPath}");
                     }
                 }
