@@ -143,19 +143,12 @@ namespace OSSDisk
         }
 
         /// <summary>
-        /// Entries from ListDirectoryContents are full common prefixes, so appending them to a
-        /// non-empty currentPath can repeat the parent segment.
+        /// Folder entries, from ListDirectories and ListDirectoryContents alike, are full common
+        /// prefixes, so the entry itself becomes currentPath.
         /// </summary>
         private void NavigateToSubDirectory(string directoryName)
         {
-            if (string.IsNullOrEmpty(currentPath))
-            {
-                currentPath = directoryName;
-            }
-            else
-            {
-                currentPath += directoryName;
-            }
+            currentPath = directoryName;
             LoadDirectoryContents();
         }
 
