@@ -59,7 +59,11 @@ namespace Aliyun.OSS
 
         public void DeleteObject(string bucketName, string key)
         {
-            File.Delete(ObjectPath(bucketName, key));
+            string path = ObjectPath(bucketName, key);
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
         }
 
         public bool DoesObjectExist(string bucketName, string key)
