@@ -34,19 +34,23 @@ namespace OSSDisk
         /// <returns>对象名称列表</returns>
         public List<string> ListObjects()
         {
-            // Only one listing request is sent, so objects past the first page of results are not
-            // returned.
             List<string> objects = new List<string>();
             try
             {
                 ListObjectsRequest request = new ListObjectsRequest(bucketName);
-                ObjectListing result = ossClient.ListObjects(request);
-                
-                // Returns full keys, folder-marker keys ending in "/" included.
-                foreach (var summary in result.ObjectSummaries)
+                ObjectListing result;
+                // Each request returns one page; the next page starts after NextMarker.
+                do
                 {
-                    objects.Add(summary.Key);
-                }
+                    result = ossClient.ListObjects(request);
+
+                    // Returns full keys, folder-marker keys ending in "/" included.
+                    foreach (var summary in result.ObjectSummaries)
+                    {
+                        objects.Add(summary.Key);
+                    }
+                    request.Marker = result.NextMarker;
+                } while (result.IsTruncated);
                 Logger.Info($"Listed {objects.Count} objects from bucket {bucketName}");
             }
             catch (OssException ex)
@@ -77,23 +81,28 @@ namespace OSSDisk
                 // With "/" as the delimiter the top-level folders come back as CommonPrefixes and
                 // the root files as summaries.
                 request.Delimiter = "/";
-                ObjectListing result = ossClient.ListObjects(request);
-                
-                foreach (var prefix in result.CommonPrefixes)
+                ObjectListing result;
+                do
                 {
-                    directories.Add(prefix);
-                }
-                
-                // 添加根目录下的文件
-                foreach (var summary in result.ObjectSummaries)
-                {
-                    // With the delimiter set, root summaries normally have no slash; this check
-                    // keeps only those.
-                    if (!summary.Key.Contains("/"))
+                    result = ossClient.ListObjects(request);
+
+                    foreach (var prefix in result.CommonPrefixes)
                     {
-                        directories.Add(summary.Key);
+                        directories.Add(prefix);
                     }
-                }
+
+                    // 添加根目录下的文件
+                    foreach (var summary in result.ObjectSummaries)
+                    {
+                        // With the delimiter set, root summaries normally have no slash; this check
+                        // keeps only those.
+                        if (!summary.Key.Contains("/"))
+                        {
+                            directories.Add(summary.Key);
+                        }
+                    }
+                    request.Marker = result.NextMarker;
+                } while (result.IsTruncated);
                 Logger.Info($"Listed {directories.Count} directories from bucket {bucketName}");
             }
             catch (OssException ex)
@@ -124,25 +133,30 @@ namespace OSSDisk
                 // are listed.
                 request.Prefix = prefix;
                 request.Delimiter = "/";
-                ObjectListing result = ossClient.ListObjects(request);
-                
-                foreach (var commonPrefix in result.CommonPrefixes)
+                ObjectListing result;
+                do
                 {
-                    // Common prefixes are added as full keys, not relative to the prefix, unlike
-                    // the file entries below.
-                    contents.Add(commonPrefix);
-                }
-                
-                foreach (var summary in result.ObjectSummaries)
-                {
-                    // The folder marker key equal to the prefix gives an empty string and is left
-                    // out.
-                    string relativePath = summary.Key.Substring(prefix.Length);
-                    if (!string.IsNullOrEmpty(relativePath))
+                    result = ossClient.ListObjects(request);
+
+                    foreach (var commonPrefix in result.CommonPrefixes)
                     {
-                        contents.Add(relativePath);
+                        // Common prefixes are added as full keys, not relative to the prefix, unlike
+                        // the file entries below.
+                        contents.Add(commonPrefix);
                     }
-                }
+
+                    foreach (var summary in result.ObjectSummaries)
+                    {
+                        // The folder marker key equal to the prefix gives an empty string and is left
+                        // out.
+                        string relativePath = summary.Key.Substring(prefix.Length);
+                        if (!string.IsNullOrEmpty(relativePath))
+                        {
+                            contents.Add(relativePath);
+                        }
+                    }
+                    request.Marker = result.NextMarker;
+                } while (result.IsTruncated);
                 Logger.Info($"Listed {contents.Count} items from directory {prefix}");
             }
             catch (OssException ex)
@@ -192,12 +206,11 @@ namespace OSSDisk
             try
             {
                 var result = ossClient.GetObject(bucketName, objectName);
-                // OpenWrite does not truncate, so a local file longer than the object keeps its
-                // old trailing bytes.
-                using (var fs = System.IO.File.OpenWrite(filePath))
+                // Create truncates an existing local file, so no old trailing bytes are left.
+                using (var content = result.Content)
+                using (var fs = System.IO.File.Create(filePath))
                 {
-                    // The response stream is never disposed here.
-                    result.Content.CopyTo(fs);
+                    content.CopyTo(fs);
                 }
                 Logger.Info($"Downloaded object {objectName} to file {filePath}");
             }

@@ -1,7 +1,8 @@
 // Stand-in for the Aliyun OSS SDK and service (the SDK package is not served here and the service
 // can't be reached): the endpoint is a local folder that holds the buckets, bucket B is the folder
 // <endpoint>/B, each file in it is an object keyed by its relative path with "/", and each folder
-// inside it is a folder object whose key ends in "/". The access keys are not checked.
+// inside it is a folder object whose key ends in "/". The access keys are not checked. Like the
+// service, a listing returns at most 100 entries a page, in key order, after the request's Marker.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +13,7 @@ namespace Aliyun.OSS
 {
     public class OssClient
     {
+        private const int MaxKeys = 100;
         private readonly string endpoint;
 
         public OssClient(string endpoint, string accessKeyId, string accessKeySecret)
@@ -28,19 +30,31 @@ namespace Aliyun.OSS
                 .Where(key => key.StartsWith(prefix, StringComparison.Ordinal))
                 .OrderBy(key => key, StringComparer.Ordinal);
             var listing = new ObjectListing();
+            string last = null;
             foreach (string key in keys)
             {
                 int end = string.IsNullOrEmpty(request.Delimiter) ? -1 : key.IndexOf(request.Delimiter, prefix.Length, StringComparison.Ordinal);
+                // Keys under one common prefix are next to each other in key order.
+                string entry = end < 0 ? key : key.Substring(0, end + request.Delimiter.Length);
+                if (entry == last || (request.Marker != null && string.CompareOrdinal(entry, request.Marker) <= 0))
+                {
+                    continue;
+                }
+                if (listing.ObjectSummaries.Count + listing.CommonPrefixes.Count == MaxKeys)
+                {
+                    listing.IsTruncated = true;
+                    listing.NextMarker = last;
+                    break;
+                }
                 if (end < 0)
                 {
                     listing.ObjectSummaries.Add(new OssObjectSummary { Key = key });
-                    continue;
                 }
-                string commonPrefix = key.Substring(0, end + request.Delimiter.Length);
-                if (!listing.CommonPrefixes.Contains(commonPrefix))
+                else
                 {
-                    listing.CommonPrefixes.Add(commonPrefix);
+                    listing.CommonPrefixes.Add(entry);
                 }
+                last = entry;
             }
             return listing;
         }
@@ -114,12 +128,15 @@ namespace Aliyun.OSS
         public string BucketName { get; }
         public string Prefix { get; set; }
         public string Delimiter { get; set; }
+        public string Marker { get; set; }
     }
 
     public class ObjectListing
     {
         public List<OssObjectSummary> ObjectSummaries { get; } = new List<OssObjectSummary>();
         public List<string> CommonPrefixes { get; } = new List<string>();
+        public bool IsTruncated { get; set; }
+        public string NextMarker { get; set; }
     }
 
     public class OssObjectSummary

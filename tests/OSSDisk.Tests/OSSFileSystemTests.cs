@@ -16,12 +16,25 @@ namespace OSSDisk.Tests
             fs.PutObject("new/n.txt", "upload.txt");
             Assert.True(fs.DoesObjectExist("new/n.txt"));
             Assert.Equal(8, fs.GetObjectMetadata("new/n.txt").ContentLength);
+            File.WriteAllText("download.txt", "an older and longer local file");
             fs.GetObject("new/n.txt", "download.txt");
             Assert.Equal("uploaded", File.ReadAllText("download.txt"));
 
             fs.DeleteObject("new/n.txt");
             Assert.False(fs.DoesObjectExist("new/n.txt"));
             Assert.StartsWith("OSS异常", Assert.Throws<Exception>(() => fs.GetObjectMetadata("new/n.txt")).Message);
+        }
+
+        [Fact]
+        public void ListingsFollowEveryPage()
+        {
+            var names = Enumerable.Range(0, 150).Select(i => $"f{i:D3}.txt").ToArray();
+            MakeBucket("bucket", names.Concat(names.Select(name => "docs/" + name)).ToArray());
+            var fs = new OSSFileSystem(Endpoint, "id", "secret", "bucket");
+
+            Assert.Equal(301, fs.ListObjects().Count);
+            Assert.Equal(new[] { "docs/" }.Concat(names), fs.ListDirectories());
+            Assert.Equal(names, fs.ListDirectoryContents("docs/"));
         }
 
         [Fact]
