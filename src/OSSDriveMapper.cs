@@ -252,9 +252,10 @@ namespace OSSDisk
                 }
                 catch (Exception ex)
                 {
-                    // A failed upload is logged and the loop goes on, so Unmount still clears the
-                    // local copy of that file.
+                    // A failed upload is logged and stops Unmount before it clears the mount
+                    // point, so the local copy of that file is kept.
                     Logger.Error($"Failed to upload file {file.FullName}: {ex.Message}");
+                    throw;
                 }
             }
 

@@ -29,5 +29,18 @@ namespace OSSDisk.Tests
             Assert.Equal("changed in the bucket", File.ReadAllText(Path.Combine(bucket, "docs/sub/b.txt")));
             Assert.Empty(Directory.GetFileSystemEntries("mnt"));
         }
+
+        [Fact]
+        public void FailedUploadStopsUnmountAndKeepsTheLocalFile()
+        {
+            string bucket = MakeBucket("bucket", "a.txt");
+            var mapper = new OSSDriveMapper(new OSSFileSystem(Endpoint, "id", "secret", "bucket"), "mnt");
+            mapper.Mount();
+
+            File.WriteAllText("mnt/new.txt", "new");
+            Directory.Delete(bucket, true);
+            Assert.StartsWith("卸载失败", Assert.Throws<Exception>(() => mapper.Unmount()).Message);
+            Assert.Equal("new", File.ReadAllText("mnt/new.txt"));
+        }
     }
 }
