@@ -54,7 +54,7 @@ namespace OSSDisk
                     SaveConfig(); // 保存默认配置
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // 配置加载失败，使用默认配置
                 config = new AppConfig
@@ -93,7 +93,7 @@ namespace OSSDisk
                 string json = JsonSerializer.Serialize(config, options);
                 File.WriteAllText(ConfigFileName, json);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // 保存配置失败，不抛出异常
             }
