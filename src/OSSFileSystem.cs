@@ -208,7 +208,7 @@ namespace OSSDisk
                 var result = ossClient.GetObject(bucketName, objectName);
                 // Create truncates an existing local file, so no old trailing bytes are left.
                 using (var content = result.Content)
-                using (var fs = System.IO.File.Create(filePath))
+                using (var fs = File.Create(filePath))
                 {
                     content.CopyTo(fs);
                 }
