@@ -93,7 +93,7 @@ namespace OSSDisk
             if (lstDirectories.SelectedItem != null)
             {
                 // A list entry is either "..", a folder ending in "/", or a file name.
-                string selected = lstDirectories.SelectedItem.ToString()!;
+                string selected = lstDirectories.SelectedItem.ToString();
                 
                 if (selected == "..")
                 {
