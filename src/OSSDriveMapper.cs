@@ -107,7 +107,7 @@ namespace OSSDisk
 
                 // 创建提示文件
                 string readmePath = Path.Combine(mountPoint, "oss_readme.txt");
-                string readmeContent = $"这是阿里云OSS网盘挂载的虚拟磁盘\n您可以在这里访问OSS中的文件\n文件会自动与OSS同步";
+                string readmeContent = "这是阿里云OSS网盘挂载的虚拟磁盘\n您可以在这里访问OSS中的文件\n文件会自动与OSS同步";
                 if (!string.IsNullOrEmpty(ossPrefix))
                 {
                     readmeContent += $"\n当前挂载的OSS目录: {ossPrefix}";
