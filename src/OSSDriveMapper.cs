@@ -3,12 +3,12 @@ namespace OSSDisk
     /// <summary>
     /// OSS驱动器映射类，用于将OSS存储映射到本地文件系统
     /// </summary>
+    /// <remarks>
+    /// Downloads every matching object into a local folder on Mount and pushes new or newer
+    /// files back on Unmount.
+    /// </remarks>
     public class OSSDriveMapper
     {
-        /// <summary>
-        /// Downloads every matching object into a local folder on Mount and pushes new or newer
-        /// files back on Unmount.
-        /// </summary>
         private OSSFileSystem ossFileSystem;
         private string mountPoint;
         private string ossPrefix;
