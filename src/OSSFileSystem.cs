@@ -38,19 +38,14 @@ namespace OSSDisk
             try
             {
                 ListObjectsRequest request = new ListObjectsRequest(bucketName);
-                ObjectListing result;
-                // Each request returns one page; the next page starts after NextMarker.
-                do
+                foreach (var result in ListAllPages(request))
                 {
-                    result = ossClient.ListObjects(request);
-
                     // Returns full keys, folder-marker keys ending in "/" included.
                     foreach (var summary in result.ObjectSummaries)
                     {
                         objects.Add(summary.Key);
                     }
-                    request.Marker = result.NextMarker;
-                } while (result.IsTruncated);
+                }
                 Logger.Info($"Listed {objects.Count} objects from bucket {bucketName}");
             }
             catch (OssException ex)
@@ -81,11 +76,8 @@ namespace OSSDisk
                 // With "/" as the delimiter the top-level folders come back as CommonPrefixes and
                 // the root files as summaries.
                 request.Delimiter = "/";
-                ObjectListing result;
-                do
+                foreach (var result in ListAllPages(request))
                 {
-                    result = ossClient.ListObjects(request);
-
                     foreach (var prefix in result.CommonPrefixes)
                     {
                         directories.Add(prefix);
@@ -101,8 +93,7 @@ namespace OSSDisk
                             directories.Add(summary.Key);
                         }
                     }
-                    request.Marker = result.NextMarker;
-                } while (result.IsTruncated);
+                }
                 Logger.Info($"Listed {directories.Count} directories from bucket {bucketName}");
             }
             catch (OssException ex)
@@ -133,11 +124,8 @@ namespace OSSDisk
                 // are listed.
                 request.Prefix = prefix;
                 request.Delimiter = "/";
-                ObjectListing result;
-                do
+                foreach (var result in ListAllPages(request))
                 {
-                    result = ossClient.ListObjects(request);
-
                     foreach (var commonPrefix in result.CommonPrefixes)
                     {
                         // Common prefixes are added as full keys, not relative to the prefix, unlike
@@ -155,8 +143,7 @@ namespace OSSDisk
                             contents.Add(relativePath);
                         }
                     }
-                    request.Marker = result.NextMarker;
-                } while (result.IsTruncated);
+                }
                 Logger.Info($"Listed {contents.Count} items from directory {prefix}");
             }
             catch (OssException ex)
@@ -170,6 +157,20 @@ namespace OSSDisk
                 throw new Exception("系统异常: " + ex.Message);
             }
             return contents;
+        }
+
+        /// <summary>
+        /// Each request returns one page; the next page starts after NextMarker.
+        /// </summary>
+        private IEnumerable<ObjectListing> ListAllPages(ListObjectsRequest request)
+        {
+            ObjectListing result;
+            do
+            {
+                result = ossClient.ListObjects(request);
+                yield return result;
+                request.Marker = result.NextMarker;
+            } while (result.IsTruncated);
         }
 
         /// <summary>
